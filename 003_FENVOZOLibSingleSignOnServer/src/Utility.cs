@@ -1,0 +1,61 @@
+using System.Web;
+
+namespace FENVOZO.Lib.SingleSignOnServer
+{
+    public class Utility{
+        /// <summary>
+        /// Builds a string of letters and digits only, with one random byte drawn per character.
+        /// Bytes outside the range are redrawn, not skipped, so the result always has exactly
+        /// length characters.
+        /// </summary>
+        public static string GetRandomString(int length)
+        {
+            char[] chars = new char[length];
+            byte[] data = new byte[length];
+            System.Security.Cryptography.RNGCryptoServiceProvider crypto = new System.Security.Cryptography.RNGCryptoServiceProvider();
+            crypto.GetBytes(data);
+            // loop through and exclude characters not in our keyspace.
+            for (int i = 0; i < length; i++)
+            {
+                bool found = false;
+                int k = data[i];
+                while (!found)
+                {
+                    // keyspace between ascii printable characters .
+                    if ((k >= 48 && k <= 57) || (k >= 65 && k <= 90) || (k >= 97 && k <= 122))
+                    {
+                        found = true;
+                    }
+                    else
+                    {
+                        // not in our keyspace.  We still want to generate an evenly distributed
+                        // array because this is the key, therefore we must not simple pass over
+                        // what is not in the keyspace, but instead generating an additional key
+                        // to make up for the deficit
+                        byte[] extra = new byte[1];
+                        crypto.GetBytes(extra);
+                        k = extra[0];
+                    }
+                }
+                // store it in our character stream
+                char c = (char)k;
+                chars[i] = c;
+            }
+            return new string(chars);
+        }
+        /// <summary>
+        /// Returns a string of length UTF-16 code units made from raw random bytes. It can include
+        /// control characters and unpaired surrogates, so it does not survive round-tripping
+        /// through every encoding.
+        /// </summary>
+        public static string GetRandomUnicodeString(int length)
+        {
+            byte[] data = new byte[length * 2];
+            System.Security.Cryptography.RNGCryptoServiceProvider crypto = new System.Security.Cryptography.RNGCryptoServiceProvider();
+            crypto.GetBytes(data);
+            // nothing different here really, because if it's unicode then it doesn't really require keyspace sampling.
+            // we're not going to not allow certain characters because really, who cares? 
+            return System.Text.Encoding.Unicode.GetString(data);
+        }
+    }
+}
