@@ -1,8 +1,8 @@
 using System;
 using System.Web.Services;
 using System.Web.Security;
-using FENVOZO.Lib.SingleSignOn;
-using FENVOZO.Lib.SingleSignOn.ServiceResponses;
+using FENVOZO.Lib.SingleSignOnServer;
+using FENVOZO.Lib.SingleSignOnServer.ServiceResponses;
 
 [WebService(Namespace = "http://www.services.example/Services/", Description = "This is the membership web service portal.")]
 [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
@@ -12,7 +12,7 @@ public class MembershipService : WebService {
     }
 
     private bool ValidateSession(string sKey) {
-        return FENVOZO.Lib.SingleSignOn.Session.ValidateSession(sKey);
+        return FENVOZO.Lib.SingleSignOnServer.Session.ValidateSession(sKey);
     }
 
     private void LogException(Exception ex) {
@@ -27,7 +27,7 @@ public class MembershipService : WebService {
         try {
             if (Membership.Provider.ValidateUser(username, password)) {
                 response.Result = ServiceResponseBase.eResult.Success;
-                FENVOZO.Lib.SingleSignOn.Session session = new FENVOZO.Lib.SingleSignOn.Session();
+                FENVOZO.Lib.SingleSignOnServer.Session session = new FENVOZO.Lib.SingleSignOnServer.Session();
                 session.Initialize();
                 MembershipUser user = Membership.GetUser(username);
                 session.UserID = (Guid)user.ProviderUserKey;
@@ -49,7 +49,7 @@ public class MembershipService : WebService {
         ServiceResponse response = new ServiceResponse();
         try {
             if (ValidateSession(sSessionKey)) {
-                FENVOZO.Lib.SingleSignOn.Session session = new FENVOZO.Lib.SingleSignOn.Session(sSessionKey);
+                FENVOZO.Lib.SingleSignOnServer.Session session = new FENVOZO.Lib.SingleSignOnServer.Session(sSessionKey);
                 session.Remove();
                 response.Result = ServiceResponseBase.eResult.Success;
             } else {
@@ -141,7 +141,7 @@ public class MembershipService : WebService {
         try {
             if (ValidateSession(sSessionKey)) {
                 CreateUserResult createResult = new CreateUserResult();
-                createResult.User = Membership.Provider.CreateUser(username, password, email, passwordQuestion, passwordAnswer, isApproved, providerUserKey, out createResult.CreateStatus);
+                createResult.User = new MembershipUserProxy(Membership.Provider.CreateUser(username, password, email, passwordQuestion, passwordAnswer, isApproved, providerUserKey, out createResult.CreateStatus));
                 response.Data = createResult;
                 response.Result = ServiceResponseBase.eResult.Success;
             } else {
@@ -633,11 +633,11 @@ public class MembershipService : WebService {
     }
 
     [WebMethod]
-    public ServiceResponse UpdateUser(string sSessionKey, MembershipUser user) {
+    public ServiceResponse UpdateUser(string sSessionKey, MembershipUserProxy user) {
         ServiceResponse response = new ServiceResponse();
         try {
             if (ValidateSession(sSessionKey)) {
-                Membership.Provider.UpdateUser(user);
+                Membership.Provider.UpdateUser(user.GetMembershipUser());
                 response.Result = ServiceResponseBase.eResult.Success;
             } else {
                 response.Result = ServiceResponseBase.eResult.InvalidSession;

@@ -2,8 +2,8 @@ using System.Web;
 using System.Web.Services;
 using System.Web.Security;
 using System;
-using FENVOZO.Lib.SingleSignOn;
-using FENVOZO.Lib.SingleSignOn.ServiceResponses;
+using FENVOZO.Lib.SingleSignOnServer;
+using FENVOZO.Lib.SingleSignOnServer.ServiceResponses;
 
 /// <summary>
 /// Web Service for the role provider.
@@ -22,7 +22,7 @@ public class RoleService : WebService {
     /// <param name="sKey">The session key to validate.</param>
     /// <returns>True if the session key is valid. False otherwise.</returns>
     private bool ValidateSession(string sKey) {
-        return FENVOZO.Lib.SingleSignOn.Session.ValidateSession(sKey);
+        return FENVOZO.Lib.SingleSignOnServer.Session.ValidateSession(sKey);
     }
 
     private void LogException(Exception ex) {

@@ -1,8 +1,29 @@
+using System;
+using System.Configuration;
+using System.Reflection;
 using System.Web;
 
 namespace FENVOZO.Lib.SingleSignOnServer
 {
     public class Utility{
+        /// <summary>
+        /// Set by the appSettings entry AllowExceptionLogging.
+        /// </summary>
+        public static bool AllowExceptionLogging
+        {
+            get
+            {
+                bool allow;
+                return bool.TryParse(ConfigurationManager.AppSettings["AllowExceptionLogging"], out allow) && allow;
+            }
+        }
+        /// <summary>
+        /// Writes the assembly's name and the exception to the server's error output.
+        /// </summary>
+        public static void LogException(Assembly assembly, Exception ex)
+        {
+            Console.Error.WriteLine("{0}: {1}", assembly.GetName().Name, ex);
+        }
         /// <summary>
         /// Builds a string of letters and digits only, with one random byte drawn per character.
         /// Bytes outside the range are redrawn, not skipped, so the result always has exactly

@@ -67,7 +67,11 @@ namespace FENVOZO.Lib.SingleSignOnServer.ServiceResponses
             Unknown,
             Success,
             Error,
-            InvalidRegistration
+            InvalidRegistration,
+            AuthenticationFailed,
+            InvalidSession,
+            FailedValidation,
+            UnknownError
         };
         #endregion
 

@@ -1190,7 +1190,7 @@ namespace FENVOZO.Lib.SingleSignOnServer.WebServices
                 if (Membership.Provider.ValidateUser(username, password))
                 {
                     Service service = new Service();
-                    service.Id = Utility.GetRandomUnicodeString(50);
+                    service.Id = Utility.GetRandomString(50);
                     service.ExpirationDate = DateTime.UtcNow.AddDays(1);
                     service.CreateDate = DateTime.UtcNow;
                     service.Save();
