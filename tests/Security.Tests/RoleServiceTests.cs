@@ -5,26 +5,116 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// The site's role service, guarded by session keys.
+    /// What both role services offer, each behind its own keys.
+    /// </summary>
+    public abstract class RoleServiceContract
+    {
+        protected readonly Site site;
+        private readonly string path;
+        private readonly string ns;
+        private readonly string keyName;
+
+        protected RoleServiceContract(Site site, string path, string ns, string keyName)
+        {
+            this.site = site;
+            this.path = path;
+            this.ns = ns;
+            this.keyName = keyName;
+        }
+
+        protected abstract string Key(string name);
+        protected abstract ServiceResponseBase.eResult Refused { get; }
+        protected abstract ServiceResponseBase.eResult Failed { get; }
+
+        protected T Call<T>(string method, params object[] arguments)
+        {
+            return site.Call<T>(path, ns, method, arguments);
+        }
+
+        private T Call<T>(string key, string method, params object[] arguments)
+        {
+            object[] all = new object[arguments.Length + 2];
+            all[0] = keyName;
+            all[1] = key;
+            arguments.CopyTo(all, 2);
+            return Call<T>(method, all);
+        }
+
+        [Fact]
+        public void KeyListsTheRolesAndUnknownKeyIsRefused()
+        {
+            ArrayServiceResponse roles = Call<ArrayServiceResponse>(Key(site.NewAccount()), "GetAllRoles");
+            Assert.Equal(ServiceResponseBase.eResult.Success, roles.Result);
+            Assert.Contains("Public", roles.Data);
+            Assert.Equal(Refused, Call<ArrayServiceResponse>("unknown", "GetAllRoles").Result);
+        }
+
+        [Fact]
+        public void RolesAreCreatedFilledEmptiedAndDeleted()
+        {
+            string name = site.NewAccount();
+            string key = Key(name);
+            string role = Site.NewName();
+            Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>(key, "CreateRole", "roleName", role).Result);
+            Assert.Equal(true, Call<ServiceResponse>(key, "RoleExists", "roleName", role).Data);
+            Call<ServiceResponse>(key, "AddUsersToRoles", "usernames", new[] { name }, "roleNames", new[] { role });
+            Assert.Equal(true, Call<ServiceResponse>(key, "IsUserInRole", "username", name, "roleName", role).Data);
+            Assert.Contains(role, Call<ArrayServiceResponse>(key, "GetRolesForUser", "username", name).Data);
+            Assert.Equal(new object[] { name }, Call<ArrayServiceResponse>(key, "GetUsersInRole", "roleName", role).Data);
+            Assert.Equal(new object[] { name }, Call<ArrayServiceResponse>(key, "FindUsersInRole", "roleName", role, "usernameToMatch", name).Data);
+
+            ServiceResponse populated = Call<ServiceResponse>(key, "DeleteRole", "roleName", role, "throwOnPopulatedRole", true);
+            Assert.Equal(Failed, populated.Result);
+            Assert.NotEmpty(populated.Message);
+
+            Call<ServiceResponse>(key, "RemoveUsersFromRoles", "usernames", new[] { name }, "roleNames", new[] { role });
+            Assert.Equal(false, Call<ServiceResponse>(key, "IsUserInRole", "username", name, "roleName", role).Data);
+            Assert.Equal(true, Call<ServiceResponse>(key, "DeleteRole", "roleName", role, "throwOnPopulatedRole", true).Data);
+            Assert.Equal(false, Call<ServiceResponse>(key, "RoleExists", "roleName", role).Data);
+        }
+
+        [Fact]
+        public void ApplicationNameIsReadAndSet()
+        {
+            string key = Key(site.NewAccount());
+            Assert.Equal("/", Call<ServiceResponse>(key, "GetApplicationName").Data);
+            try
+            {
+                Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>(key, "SetApplicationName", "name", "/other").Result);
+                Assert.Equal("/other", Call<ServiceResponse>(key, "GetApplicationName").Data);
+            }
+            finally
+            {
+                Call<ServiceResponse>(key, "SetApplicationName", "name", "/");
+            }
+        }
+    }
+
+    /// <summary>
+    /// The site's role service, behind session keys that it hands out itself.
     /// </summary>
     [Collection("Site")]
-    public class RoleServiceTests
+    public class RoleServiceTests : RoleServiceContract
     {
         public const string Path = "RoleService.asmx";
         public const string Namespace = "http://www.belvarex.com/Services/";
-        private readonly Site site;
 
         public RoleServiceTests(Site site)
+            : base(site, Path, Namespace, "sSessionKey")
         {
-            this.site = site;
         }
 
-        private T Call<T>(string method, params object[] arguments)
+        protected override ServiceResponseBase.eResult Refused
         {
-            return site.Call<T>(Path, Namespace, method, arguments);
+            get { return ServiceResponseBase.eResult.InvalidSession; }
         }
 
-        private string Authenticate(string name)
+        protected override ServiceResponseBase.eResult Failed
+        {
+            get { return ServiceResponseBase.eResult.UnknownError; }
+        }
+
+        protected override string Key(string name)
         {
             ServiceResponse session = Call<ServiceResponse>("AuthenticateSession", "username", name, "password", Site.Password);
             Assert.Equal(ServiceResponseBase.eResult.Success, session.Result);
@@ -32,44 +122,38 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void SessionKeyListsTheRoles()
-        {
-            string key = Authenticate(site.NewAccount());
-            ArrayServiceResponse roles = Call<ArrayServiceResponse>("GetAllRoles", "sSessionKey", key);
-            Assert.Equal(ServiceResponseBase.eResult.Success, roles.Result);
-            Assert.Contains("Public", roles.Data);
-        }
-
-        [Fact]
-        public void WrongPasswordFailsValidationAndUnknownKeyIsAnInvalidSession()
+        public void WrongPasswordFailsValidation()
         {
             ServiceResponse session = Call<ServiceResponse>("AuthenticateSession", "username", site.NewAccount(), "password", "wrong#123");
             Assert.Equal(ServiceResponseBase.eResult.FailedValidation, session.Result);
             Assert.Null(session.Data);
-            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, Call<ArrayServiceResponse>("GetAllRoles", "sSessionKey", "unknown").Result);
+        }
+    }
+
+    /// <summary>
+    /// The library's role service, behind the service keys of the library's membership service.
+    /// </summary>
+    [Collection("Site")]
+    public class LibraryRoleServiceTests : RoleServiceContract
+    {
+        public LibraryRoleServiceTests(Site site)
+            : base(site, "WebServices/RoleService.asmx", "http://www.sso-services.example/Services/", "sServiceKey")
+        {
         }
 
-        [Fact]
-        public void RolesAreCreatedFilledEmptiedAndDeleted()
+        protected override ServiceResponseBase.eResult Refused
         {
-            string name = site.NewAccount();
-            string key = Authenticate(name);
-            string role = Site.NewName();
-            Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>("CreateRole", "sSessionKey", key, "roleName", role).Result);
-            Assert.Equal(true, Call<ServiceResponse>("RoleExists", "sSessionKey", key, "roleName", role).Data);
-            Call<ServiceResponse>("AddUsersToRoles", "sSessionKey", key, "usernames", new[] { name }, "roleNames", new[] { role });
-            Assert.Equal(true, Call<ServiceResponse>("IsUserInRole", "sSessionKey", key, "username", name, "roleName", role).Data);
-            Assert.Equal(new object[] { name }, Call<ArrayServiceResponse>("GetUsersInRole", "sSessionKey", key, "roleName", role).Data);
-            Assert.Equal(new object[] { name }, Call<ArrayServiceResponse>("FindUsersInRole", "sSessionKey", key, "roleName", role, "usernameToMatch", name).Data);
+            get { return ServiceResponseBase.eResult.InvalidRegistration; }
+        }
 
-            ServiceResponse populated = Call<ServiceResponse>("DeleteRole", "sSessionKey", key, "roleName", role, "throwOnPopulatedRole", true);
-            Assert.Equal(ServiceResponseBase.eResult.UnknownError, populated.Result);
-            Assert.NotEmpty(populated.Message);
+        protected override ServiceResponseBase.eResult Failed
+        {
+            get { return ServiceResponseBase.eResult.Error; }
+        }
 
-            Call<ServiceResponse>("RemoveUsersFromRoles", "sSessionKey", key, "usernames", new[] { name }, "roleNames", new[] { role });
-            Assert.Equal(false, Call<ServiceResponse>("IsUserInRole", "sSessionKey", key, "username", name, "roleName", role).Data);
-            Assert.Equal(true, Call<ServiceResponse>("DeleteRole", "sSessionKey", key, "roleName", role, "throwOnPopulatedRole", true).Data);
-            Assert.Equal(false, Call<ServiceResponse>("RoleExists", "sSessionKey", key, "roleName", role).Data);
+        protected override string Key(string name)
+        {
+            return LibraryMembershipServiceTests.GenerateSession(site, name);
         }
     }
 }

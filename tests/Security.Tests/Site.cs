@@ -143,8 +143,9 @@ namespace Security.Tests
                 writer.WriteStartElement(method, ns);
                 for (int i = 0; i < arguments.Length; i += 2)
                 {
+                    // A Guid goes as an object, with its type named, as the services take it.
                     object value = arguments[i + 1];
-                    new XmlSerializer(value.GetType(), null, new Type[0], new XmlRootAttribute((string)arguments[i]) { Namespace = ns }, ns).Serialize(writer, value);
+                    new XmlSerializer(value is Guid ? typeof(object) : value.GetType(), null, new Type[0], new XmlRootAttribute((string)arguments[i]) { Namespace = ns }, ns).Serialize(writer, value);
                 }
             }
             StringContent content = new StringContent(request.ToString(), Encoding.UTF8, "text/xml");

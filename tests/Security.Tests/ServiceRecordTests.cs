@@ -1,0 +1,89 @@
+using System;
+using System.Configuration;
+using System.Data.Common;
+using FENVOZO.Lib.SingleSignOnServer;
+using FENVOZO.Lib.SingleSignOnServer.ServiceResponses;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// The key records, written in this process through the SubSonic provider "Default" into the
+    /// site's database, and checked by the site's services.
+    /// </summary>
+    [Collection("Site")]
+    public class ServiceRecordTests
+    {
+        private readonly Site site;
+
+        public ServiceRecordTests(Site site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void InsertAndUpdateWriteTheRecordThatIsReadBack()
+        {
+            string id = Site.NewName();
+            DateTime created = new DateTime(2026, 1, 2, 3, 4, 5);
+            Service.Insert(id, "first.key", null, created.AddDays(1), created);
+            Service record = new Service(id);
+            Assert.Equal("first.key", record.KeyFile);
+            Assert.Equal(created, record.CreateDate);
+            Assert.Null(record.LastActiveDate);
+
+            Service.Update(id, "second.key", created.AddHours(1), created.AddDays(2), created);
+            record = new Service(id);
+            Assert.Equal("second.key", record.KeyFile);
+            Assert.Equal(created.AddHours(1), record.LastActiveDate);
+            Assert.Equal(created.AddDays(2), record.ExpirationDate);
+            Assert.Null(new Service(Site.NewName()).Id);
+        }
+
+        [Fact]
+        public void ServiceKeyPastItsExpiryIsRefusedAndAValidOneIsMarkedActive()
+        {
+            string expired = Site.NewName();
+            string valid = Site.NewName();
+            Service.Insert(expired, null, null, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddDays(-1));
+            Service.Insert(valid, null, null, DateTime.UtcNow.AddMinutes(10), DateTime.UtcNow);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidRegistration, GetApplicationName(expired).Result);
+            Assert.Equal(ServiceResponseBase.eResult.Success, GetApplicationName(valid).Result);
+            Assert.NotNull(new Service(valid).LastActiveDate);
+        }
+
+        [Fact]
+        public void SessionKeyPastItsExpiryIsRefused()
+        {
+            string key = (string)site.Call<ServiceResponse>("MembershipService.asmx", "http://www.services.example/Services/", "AuthenticateSession",
+                "username", site.NewAccount(), "password", Site.Password).Data;
+            Assert.True(Session.ValidateSession(key));
+
+            ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings["Default"];
+            using (DbConnection connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection())
+            {
+                connection.ConnectionString = settings.ConnectionString;
+                connection.Open();
+                DbCommand command = connection.CreateCommand();
+                command.CommandText = "UPDATE sso_Session SET ExpirationDate = @expiry WHERE \"Key\" = @key";
+                DbParameter expiry = command.CreateParameter();
+                expiry.ParameterName = "@expiry";
+                expiry.Value = DateTime.UtcNow.AddMinutes(-1);
+                command.Parameters.Add(expiry);
+                DbParameter parameter = command.CreateParameter();
+                parameter.ParameterName = "@key";
+                parameter.Value = key;
+                command.Parameters.Add(parameter);
+                Assert.Equal(1, command.ExecuteNonQuery());
+            }
+            Assert.False(Session.ValidateSession(key));
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, site.Call<ServiceResponse>("MembershipService.asmx", "http://www.services.example/Services/",
+                "GetApplicationName", "sSessionKey", key).Result);
+        }
+
+        private ServiceResponse GetApplicationName(string key)
+        {
+            return site.Call<ServiceResponse>("WebServices/MembershipService.asmx", "http://services.example/Services/", "GetApplicationName", "sSessionKey", key);
+        }
+    }
+}
