@@ -213,12 +213,20 @@ namespace Security.Tests
             Assert.Equal(ServiceResponseBase.eResult.InvalidRegistration, Call<ServiceResponse>("GetApplicationName", "sSessionKey", key).Result);
         }
 
+        /// <summary>
+        /// A key that XML can't carry either breaks the reply or reaches the client with its
+        /// characters replaced (U+FFFD).
+        /// </summary>
         [Fact]
-        public void ServiceKeysAreTextThatXmlCarries()
+        public void ServiceKeysReachTheClientIntact()
         {
             string name = site.NewAccount();
             for (int i = 0; i < 10; i++)
-                XmlConvert.VerifyXmlChars(Key(name));
+            {
+                string key = Key(name);
+                XmlConvert.VerifyXmlChars(key);
+                Assert.DoesNotContain('\uFFFD', key);
+            }
         }
 
         [Fact]
