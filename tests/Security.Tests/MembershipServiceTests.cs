@@ -9,34 +9,11 @@ namespace Security.Tests
     /// <summary>
     /// What both membership services offer, each behind its own keys.
     /// </summary>
-    public abstract class MembershipServiceContract
+    public abstract class MembershipServiceContract : ServiceContract
     {
-        protected readonly Site site;
-        private readonly string path;
-        private readonly string ns;
-
         protected MembershipServiceContract(Site site, string path, string ns)
+            : base(site, path, ns, "sSessionKey")
         {
-            this.site = site;
-            this.path = path;
-            this.ns = ns;
-        }
-
-        protected abstract string Key(string name);
-        protected abstract ServiceResponseBase.eResult Refused { get; }
-
-        protected T Call<T>(string method, params object[] arguments)
-        {
-            return site.Call<T>(path, ns, method, arguments);
-        }
-
-        private T Call<T>(string key, string method, params object[] arguments)
-        {
-            object[] all = new object[arguments.Length + 2];
-            all[0] = "sSessionKey";
-            all[1] = key;
-            arguments.CopyTo(all, 2);
-            return Call<T>(method, all);
         }
 
         [Fact]
@@ -44,22 +21,22 @@ namespace Security.Tests
         {
             string key = Key(site.NewAccount());
             string name = Site.NewName();
-            CreateUserServiceResponse created = Call<CreateUserServiceResponse>(key, "CreateUser", "username", name, "password", Site.Password,
+            CreateUserServiceResponse created = CallWithKey<CreateUserServiceResponse>(key, "CreateUser", "username", name, "password", Site.Password,
                 "email", name + "@example.org", "passwordQuestion", "Pet?", "passwordAnswer", Site.Answer, "isApproved", true);
             Assert.Equal(ServiceResponseBase.eResult.Success, created.Result);
             Assert.Equal(System.Web.Security.MembershipCreateStatus.Success, created.Data.CreateStatus);
             Assert.Equal(name, created.Data.User.UserName);
 
-            MembershipUserProxy user = Call<MembershipUserServiceResponse>(key, "GetUser1", "username", name).Data;
+            MembershipUserProxy user = CallWithKey<MembershipUserServiceResponse>(key, "GetUser1", "username", name).Data;
             Assert.Equal(name + "@example.org", user.Email);
-            Assert.Equal(name, Call<MembershipUserServiceResponse>(key, "GetUser3", "UserID", user.ProviderUserKey).Data.UserName);
+            Assert.Equal(name, CallWithKey<MembershipUserServiceResponse>(key, "GetUser3", "UserID", user.ProviderUserKey).Data.UserName);
 
             user.Email = name + "@example.net";
-            Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>(key, "UpdateUser", "user", user).Result);
-            Assert.Equal(name, Call<ServiceResponse>(key, "GetUserNameByEmail", "email", name + "@example.net").Data);
+            Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "UpdateUser", "user", user).Result);
+            Assert.Equal(name, CallWithKey<ServiceResponse>(key, "GetUserNameByEmail", "email", name + "@example.net").Data);
 
-            Assert.Equal(true, Call<ServiceResponse>(key, "DeleteUser", "username", name, "deleteAllRelatedData", true).Data);
-            Assert.Equal(false, Call<ServiceResponse>(key, "ValidateUser", "username", name, "password", Site.Password).Data);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "DeleteUser", "username", name, "deleteAllRelatedData", true).Data);
+            Assert.Equal(false, CallWithKey<ServiceResponse>(key, "ValidateUser", "username", name, "password", Site.Password).Data);
         }
 
         [Fact]
@@ -67,16 +44,16 @@ namespace Security.Tests
         {
             string name = site.NewAccount();
             string key = Key(name);
-            Assert.Equal(true, Call<ServiceResponse>(key, "ChangePassword", "username", name, "oldPassword", Site.Password, "newPassword", "Changed#123").Data);
-            Assert.Equal(true, Call<ServiceResponse>(key, "ValidateUser", "username", name, "password", "Changed#123").Data);
-            Assert.Equal("Changed#123", Call<ServiceResponse>(key, "GetPassword", "username", name, "answer", Site.Answer).Data);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "ChangePassword", "username", name, "oldPassword", Site.Password, "newPassword", "Changed#123").Data);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "ValidateUser", "username", name, "password", "Changed#123").Data);
+            Assert.Equal("Changed#123", CallWithKey<ServiceResponse>(key, "GetPassword", "username", name, "answer", Site.Answer).Data);
 
-            Assert.Equal(true, Call<ServiceResponse>(key, "ChangePasswordQuestionAndAnswer", "username", name, "password", "Changed#123",
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "ChangePasswordQuestionAndAnswer", "username", name, "password", "Changed#123",
                 "newPasswordQuestion", "Town?", "newPasswordAnswer", "Lyon").Data);
-            string reset = (string)Call<ServiceResponse>(key, "ResetPassword", "username", name, "answer", "Lyon").Data;
-            Assert.Equal(true, Call<ServiceResponse>(key, "ValidateUser", "username", name, "password", reset).Data);
-            Assert.Equal(ServiceResponseBase.eResult.Error, Call<ServiceResponse>(key, "GetPassword", "username", name, "answer", Site.Answer).Result);
-            Assert.Equal(true, Call<ServiceResponse>(key, "UnlockUser", "userName", name).Data);
+            string reset = (string)CallWithKey<ServiceResponse>(key, "ResetPassword", "username", name, "answer", "Lyon").Data;
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "ValidateUser", "username", name, "password", reset).Data);
+            Assert.Equal(ServiceResponseBase.eResult.Error, CallWithKey<ServiceResponse>(key, "GetPassword", "username", name, "answer", Site.Answer).Result);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "UnlockUser", "userName", name).Data);
         }
 
         [Fact]
@@ -85,49 +62,49 @@ namespace Security.Tests
             string name = site.NewAccount();
             string key = Key(name);
             foreach (UserCollectionServiceResponse found in new[] {
-                Call<UserCollectionServiceResponse>(key, "FindUsersByName1", "usernameToMatch", name, "pageIndex", 0, "pageSize", 10),
-                Call<UserCollectionServiceResponse>(key, "FindUsersByName2", "usernameToMatch", name),
-                Call<UserCollectionServiceResponse>(key, "FindUsersByEmail1", "emailToMatch", name + "@example.org", "pageIndex", 0, "pageSize", 10),
-                Call<UserCollectionServiceResponse>(key, "FindUsersByEmail2", "emailToMatch", name + "@example.org") })
+                CallWithKey<UserCollectionServiceResponse>(key, "FindUsersByName1", "usernameToMatch", name, "pageIndex", 0, "pageSize", 10),
+                CallWithKey<UserCollectionServiceResponse>(key, "FindUsersByName2", "usernameToMatch", name),
+                CallWithKey<UserCollectionServiceResponse>(key, "FindUsersByEmail1", "emailToMatch", name + "@example.org", "pageIndex", 0, "pageSize", 10),
+                CallWithKey<UserCollectionServiceResponse>(key, "FindUsersByEmail2", "emailToMatch", name + "@example.org") })
             {
                 Assert.Equal(1, found.Data.TotalRecords);
                 Assert.Equal(name, found.Data.MatchingUsers[0].UserName);
             }
-            UserCollectionResult page = Call<UserCollectionServiceResponse>(key, "GetAllUsers1", "pageIndex", 0, "pageSize", 1).Data;
+            UserCollectionResult page = CallWithKey<UserCollectionServiceResponse>(key, "GetAllUsers1", "pageIndex", 0, "pageSize", 1).Data;
             Assert.Single(page.MatchingUsers);
-            Assert.Contains(Call<UserCollectionServiceResponse>(key, "GetAllUsers2").Data.MatchingUsers, user => user.UserName == name);
+            Assert.Contains(CallWithKey<UserCollectionServiceResponse>(key, "GetAllUsers2").Data.MatchingUsers, user => user.UserName == name);
         }
 
         [Fact]
         public void SettingsAreTheSites()
         {
             string key = Key(site.NewAccount());
-            Assert.Equal("/", Call<ServiceResponse>(key, "GetApplicationName").Data);
-            Assert.Equal(true, Call<ServiceResponse>(key, "GetEnablePasswordRetrieval").Data);
-            Assert.Equal(true, Call<ServiceResponse>(key, "GetEnablePasswordReset").Data);
-            Assert.Equal(true, Call<ServiceResponse>(key, "GetRequiresQuestionAndAnswer").Data);
-            Assert.Equal(false, Call<ServiceResponse>(key, "GetRequiresUniqueEmail").Data);
-            Assert.Equal(5, Call<ServiceResponse>(key, "GetMaxInvalidPasswordAttempts").Data);
-            Assert.Equal(1, Call<ServiceResponse>(key, "GetMinRequiredNonAlphanumericCharacters").Data);
-            Assert.Equal(7, Call<ServiceResponse>(key, "GetMinRequiredPasswordLength").Data);
-            Assert.Equal(10, Call<ServiceResponse>(key, "GetPasswordAttemptWindow").Data);
-            Assert.Equal((int)System.Web.Security.MembershipPasswordFormat.Clear, Call<ServiceResponse>(key, "PasswordFormat").Data);
-            Assert.Equal("", Call<ServiceResponse>(key, "GetPasswordStrengthRegularExpression").Data);
+            Assert.Equal("/", CallWithKey<ServiceResponse>(key, "GetApplicationName").Data);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "GetEnablePasswordRetrieval").Data);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "GetEnablePasswordReset").Data);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "GetRequiresQuestionAndAnswer").Data);
+            Assert.Equal(false, CallWithKey<ServiceResponse>(key, "GetRequiresUniqueEmail").Data);
+            Assert.Equal(5, CallWithKey<ServiceResponse>(key, "GetMaxInvalidPasswordAttempts").Data);
+            Assert.Equal(1, CallWithKey<ServiceResponse>(key, "GetMinRequiredNonAlphanumericCharacters").Data);
+            Assert.Equal(7, CallWithKey<ServiceResponse>(key, "GetMinRequiredPasswordLength").Data);
+            Assert.Equal(10, CallWithKey<ServiceResponse>(key, "GetPasswordAttemptWindow").Data);
+            Assert.Equal((int)System.Web.Security.MembershipPasswordFormat.Clear, CallWithKey<ServiceResponse>(key, "PasswordFormat").Data);
+            Assert.Equal("", CallWithKey<ServiceResponse>(key, "GetPasswordStrengthRegularExpression").Data);
             try
             {
-                Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>(key, "SetApplicationName", "name", "/other").Result);
-                Assert.Equal("/other", Call<ServiceResponse>(key, "GetApplicationName").Data);
+                Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "SetApplicationName", "name", "/other").Result);
+                Assert.Equal("/other", CallWithKey<ServiceResponse>(key, "GetApplicationName").Data);
             }
             finally
             {
-                Call<ServiceResponse>(key, "SetApplicationName", "name", "/");
+                CallWithKey<ServiceResponse>(key, "SetApplicationName", "name", "/");
             }
         }
 
         [Fact]
         public void UnknownKeyIsRefused()
         {
-            Assert.Equal(Refused, Call<MembershipUserServiceResponse>("unknown", "GetUser1", "username", "nobody").Result);
+            Assert.Equal(Refused, CallWithKey<MembershipUserServiceResponse>("unknown", "GetUser1", "username", "nobody").Result);
         }
     }
 
@@ -158,10 +135,10 @@ namespace Security.Tests
         public void SessionKeyIsAcceptedUntilItIsExpired()
         {
             string key = Key(site.NewAccount());
-            Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>("GetApplicationName", "sSessionKey", key).Result);
-            Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>("ExpireSession", "sSessionKey", key).Result);
-            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, Call<ServiceResponse>("GetApplicationName", "sSessionKey", key).Result);
-            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, Call<ServiceResponse>("ExpireSession", "sSessionKey", key).Result);
+            Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "GetApplicationName").Result);
+            Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "ExpireSession").Result);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<ServiceResponse>(key, "GetApplicationName").Result);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<ServiceResponse>(key, "ExpireSession").Result);
         }
 
         [Fact]
@@ -208,9 +185,9 @@ namespace Security.Tests
         public void ServiceKeyIsAcceptedUntilItIsExpired()
         {
             string key = Key(site.NewAccount());
-            Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>("GetApplicationName", "sSessionKey", key).Result);
+            Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "GetApplicationName").Result);
             Assert.Null(Call<ServiceResponse>("ExpireSession", "sServiceKey", key));
-            Assert.Equal(ServiceResponseBase.eResult.InvalidRegistration, Call<ServiceResponse>("GetApplicationName", "sSessionKey", key).Result);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidRegistration, CallWithKey<ServiceResponse>(key, "GetApplicationName").Result);
         }
 
         /// <summary>

@@ -7,46 +7,22 @@ namespace Security.Tests
     /// <summary>
     /// What both role services offer, each behind its own keys.
     /// </summary>
-    public abstract class RoleServiceContract
+    public abstract class RoleServiceContract : ServiceContract
     {
-        protected readonly Site site;
-        private readonly string path;
-        private readonly string ns;
-        private readonly string keyName;
-
         protected RoleServiceContract(Site site, string path, string ns, string keyName)
+            : base(site, path, ns, keyName)
         {
-            this.site = site;
-            this.path = path;
-            this.ns = ns;
-            this.keyName = keyName;
         }
 
-        protected abstract string Key(string name);
-        protected abstract ServiceResponseBase.eResult Refused { get; }
         protected abstract ServiceResponseBase.eResult Failed { get; }
-
-        protected T Call<T>(string method, params object[] arguments)
-        {
-            return site.Call<T>(path, ns, method, arguments);
-        }
-
-        private T Call<T>(string key, string method, params object[] arguments)
-        {
-            object[] all = new object[arguments.Length + 2];
-            all[0] = keyName;
-            all[1] = key;
-            arguments.CopyTo(all, 2);
-            return Call<T>(method, all);
-        }
 
         [Fact]
         public void KeyListsTheRolesAndUnknownKeyIsRefused()
         {
-            ArrayServiceResponse roles = Call<ArrayServiceResponse>(Key(site.NewAccount()), "GetAllRoles");
+            ArrayServiceResponse roles = CallWithKey<ArrayServiceResponse>(Key(site.NewAccount()), "GetAllRoles");
             Assert.Equal(ServiceResponseBase.eResult.Success, roles.Result);
             Assert.Contains("Public", roles.Data);
-            Assert.Equal(Refused, Call<ArrayServiceResponse>("unknown", "GetAllRoles").Result);
+            Assert.Equal(Refused, CallWithKey<ArrayServiceResponse>("unknown", "GetAllRoles").Result);
         }
 
         [Fact]
@@ -55,37 +31,37 @@ namespace Security.Tests
             string name = site.NewAccount();
             string key = Key(name);
             string role = Site.NewName();
-            Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>(key, "CreateRole", "roleName", role).Result);
-            Assert.Equal(true, Call<ServiceResponse>(key, "RoleExists", "roleName", role).Data);
-            Call<ServiceResponse>(key, "AddUsersToRoles", "usernames", new[] { name }, "roleNames", new[] { role });
-            Assert.Equal(true, Call<ServiceResponse>(key, "IsUserInRole", "username", name, "roleName", role).Data);
-            Assert.Contains(role, Call<ArrayServiceResponse>(key, "GetRolesForUser", "username", name).Data);
-            Assert.Equal(new object[] { name }, Call<ArrayServiceResponse>(key, "GetUsersInRole", "roleName", role).Data);
-            Assert.Equal(new object[] { name }, Call<ArrayServiceResponse>(key, "FindUsersInRole", "roleName", role, "usernameToMatch", name).Data);
+            Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "CreateRole", "roleName", role).Result);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "RoleExists", "roleName", role).Data);
+            CallWithKey<ServiceResponse>(key, "AddUsersToRoles", "usernames", new[] { name }, "roleNames", new[] { role });
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "IsUserInRole", "username", name, "roleName", role).Data);
+            Assert.Contains(role, CallWithKey<ArrayServiceResponse>(key, "GetRolesForUser", "username", name).Data);
+            Assert.Equal(new object[] { name }, CallWithKey<ArrayServiceResponse>(key, "GetUsersInRole", "roleName", role).Data);
+            Assert.Equal(new object[] { name }, CallWithKey<ArrayServiceResponse>(key, "FindUsersInRole", "roleName", role, "usernameToMatch", name).Data);
 
-            ServiceResponse populated = Call<ServiceResponse>(key, "DeleteRole", "roleName", role, "throwOnPopulatedRole", true);
+            ServiceResponse populated = CallWithKey<ServiceResponse>(key, "DeleteRole", "roleName", role, "throwOnPopulatedRole", true);
             Assert.Equal(Failed, populated.Result);
             Assert.NotEmpty(populated.Message);
 
-            Call<ServiceResponse>(key, "RemoveUsersFromRoles", "usernames", new[] { name }, "roleNames", new[] { role });
-            Assert.Equal(false, Call<ServiceResponse>(key, "IsUserInRole", "username", name, "roleName", role).Data);
-            Assert.Equal(true, Call<ServiceResponse>(key, "DeleteRole", "roleName", role, "throwOnPopulatedRole", true).Data);
-            Assert.Equal(false, Call<ServiceResponse>(key, "RoleExists", "roleName", role).Data);
+            CallWithKey<ServiceResponse>(key, "RemoveUsersFromRoles", "usernames", new[] { name }, "roleNames", new[] { role });
+            Assert.Equal(false, CallWithKey<ServiceResponse>(key, "IsUserInRole", "username", name, "roleName", role).Data);
+            Assert.Equal(true, CallWithKey<ServiceResponse>(key, "DeleteRole", "roleName", role, "throwOnPopulatedRole", true).Data);
+            Assert.Equal(false, CallWithKey<ServiceResponse>(key, "RoleExists", "roleName", role).Data);
         }
 
         [Fact]
         public void ApplicationNameIsReadAndSet()
         {
             string key = Key(site.NewAccount());
-            Assert.Equal("/", Call<ServiceResponse>(key, "GetApplicationName").Data);
+            Assert.Equal("/", CallWithKey<ServiceResponse>(key, "GetApplicationName").Data);
             try
             {
-                Assert.Equal(ServiceResponseBase.eResult.Success, Call<ServiceResponse>(key, "SetApplicationName", "name", "/other").Result);
-                Assert.Equal("/other", Call<ServiceResponse>(key, "GetApplicationName").Data);
+                Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "SetApplicationName", "name", "/other").Result);
+                Assert.Equal("/other", CallWithKey<ServiceResponse>(key, "GetApplicationName").Data);
             }
             finally
             {
-                Call<ServiceResponse>(key, "SetApplicationName", "name", "/");
+                CallWithKey<ServiceResponse>(key, "SetApplicationName", "name", "/");
             }
         }
     }
