@@ -11,8 +11,8 @@ namespace Security.Tests
     /// </summary>
     public abstract class MembershipServiceContract : ServiceContract
     {
-        protected MembershipServiceContract(Site site, string path, string ns)
-            : base(site, path, ns, "sSessionKey")
+        protected MembershipServiceContract(Site site, string path, Type service)
+            : base(site, path, service, "sSessionKey")
         {
         }
 
@@ -115,7 +115,7 @@ namespace Security.Tests
     public class MembershipServiceTests : MembershipServiceContract
     {
         public MembershipServiceTests(Site site)
-            : base(site, "MembershipService.asmx", "http://www.services.example/Services/")
+            : base(site, "MembershipService.asmx", typeof(MembershipService))
         {
         }
 
@@ -157,10 +157,9 @@ namespace Security.Tests
     public class LibraryMembershipServiceTests : MembershipServiceContract
     {
         private const string Path = "WebServices/MembershipService.asmx";
-        private const string Namespace = "http://services.example/Services/";
 
         public LibraryMembershipServiceTests(Site site)
-            : base(site, Path, Namespace)
+            : base(site, Path, typeof(FENVOZO.Lib.SingleSignOnServer.WebServices.MembershipService))
         {
         }
 
@@ -176,7 +175,7 @@ namespace Security.Tests
 
         public static string GenerateSession(Site site, string name)
         {
-            ServiceResponse session = site.Call<ServiceResponse>(Path, Namespace, "GenerateSession", "username", name, "password", Site.Password);
+            ServiceResponse session = site.Call<ServiceResponse>(Path, typeof(FENVOZO.Lib.SingleSignOnServer.WebServices.MembershipService), "GenerateSession", "username", name, "password", Site.Password);
             Assert.Equal(ServiceResponseBase.eResult.Success, session.Result);
             return (string)session.Data;
         }

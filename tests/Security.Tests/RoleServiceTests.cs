@@ -9,8 +9,8 @@ namespace Security.Tests
     /// </summary>
     public abstract class RoleServiceContract : ServiceContract
     {
-        protected RoleServiceContract(Site site, string path, string ns, string keyName)
-            : base(site, path, ns, keyName)
+        protected RoleServiceContract(Site site, string path, Type service, string keyName)
+            : base(site, path, service, keyName)
         {
         }
 
@@ -73,10 +73,9 @@ namespace Security.Tests
     public class RoleServiceTests : RoleServiceContract
     {
         public const string Path = "RoleService.asmx";
-        public const string Namespace = "http://www.belvarex.com/Services/";
 
         public RoleServiceTests(Site site)
-            : base(site, Path, Namespace, "sSessionKey")
+            : base(site, Path, typeof(RoleService), "sSessionKey")
         {
         }
 
@@ -113,7 +112,7 @@ namespace Security.Tests
     public class LibraryRoleServiceTests : RoleServiceContract
     {
         public LibraryRoleServiceTests(Site site)
-            : base(site, "WebServices/RoleService.asmx", "http://www.sso-services.example/Services/", "sServiceKey")
+            : base(site, "WebServices/RoleService.asmx", typeof(FENVOZO.Lib.SingleSignOnServer.WebServices.RoleService), "sServiceKey")
         {
         }
 

@@ -10,14 +10,14 @@ namespace Security.Tests
     {
         protected readonly Site site;
         private readonly string path;
-        private readonly string ns;
+        private readonly Type service;
         private readonly string keyName;
 
-        protected ServiceContract(Site site, string path, string ns, string keyName)
+        protected ServiceContract(Site site, string path, Type service, string keyName)
         {
             this.site = site;
             this.path = path;
-            this.ns = ns;
+            this.service = service;
             this.keyName = keyName;
         }
 
@@ -26,7 +26,7 @@ namespace Security.Tests
 
         protected T Call<T>(string method, params object[] arguments)
         {
-            return site.Call<T>(path, ns, method, arguments);
+            return site.Call<T>(path, service, method, arguments);
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace Security.Tests
         [Fact]
         public void SessionKeyPastItsExpiryIsRefused()
         {
-            string key = (string)site.Call<ServiceResponse>("MembershipService.asmx", "http://www.services.example/Services/", "AuthenticateSession",
+            string key = (string)site.Call<ServiceResponse>("MembershipService.asmx", typeof(MembershipService), "AuthenticateSession",
                 "username", site.NewAccount(), "password", Site.Password).Data;
             Assert.True(Session.ValidateSession(key));
 
@@ -77,13 +77,13 @@ namespace Security.Tests
                 Assert.Equal(1, command.ExecuteNonQuery());
             }
             Assert.False(Session.ValidateSession(key));
-            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, site.Call<ServiceResponse>("MembershipService.asmx", "http://www.services.example/Services/",
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, site.Call<ServiceResponse>("MembershipService.asmx", typeof(MembershipService),
                 "GetApplicationName", "sSessionKey", key).Result);
         }
 
         private ServiceResponse GetApplicationName(string key)
         {
-            return site.Call<ServiceResponse>("WebServices/MembershipService.asmx", "http://services.example/Services/", "GetApplicationName", "sSessionKey", key);
+            return site.Call<ServiceResponse>("WebServices/MembershipService.asmx", typeof(FENVOZO.Lib.SingleSignOnServer.WebServices.MembershipService), "GetApplicationName", "sSessionKey", key);
         }
     }
 }

@@ -21,9 +21,9 @@ namespace Security.Tests
             Assert.Contains("CreateUserWizard1", site.Get("CreateUser.aspx"));
             string name = site.NewAccount();
 
-            ServiceResponse session = site.Call<ServiceResponse>(RoleServiceTests.Path, RoleServiceTests.Namespace, "AuthenticateSession", "username", name, "password", Site.Password);
+            ServiceResponse session = site.Call<ServiceResponse>(RoleServiceTests.Path, typeof(RoleService), "AuthenticateSession", "username", name, "password", Site.Password);
             Assert.Equal(ServiceResponseBase.eResult.Success, session.Result);
-            ArrayServiceResponse roles = site.Call<ArrayServiceResponse>(RoleServiceTests.Path, RoleServiceTests.Namespace, "GetRolesForUser", "sSessionKey", session.Data, "username", name);
+            ArrayServiceResponse roles = site.Call<ArrayServiceResponse>(RoleServiceTests.Path, typeof(RoleService), "GetRolesForUser", "sSessionKey", session.Data, "username", name);
             Assert.Equal(new object[] { "Public" }, roles.Data);
         }
     }

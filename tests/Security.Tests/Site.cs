@@ -9,6 +9,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
+using System.Web.Services;
 using System.Xml.Serialization;
 using Xunit;
 
@@ -130,11 +131,12 @@ namespace Security.Tests
         }
 
         /// <summary>
-        /// Calls a web method over SOAP; each argument is a name and a value, in turn. Returns the
+        /// Calls a web method of the service class over SOAP, in the namespace that the class declares; each argument is a name and a value, in turn. Returns the
         /// method's result element, or null for a method that returns nothing.
         /// </summary>
-        public T Call<T>(string path, string ns, string method, params object[] arguments)
+        public T Call<T>(string path, Type service, string method, params object[] arguments)
         {
+            string ns = ((WebServiceAttribute)Attribute.GetCustomAttribute(service, typeof(WebServiceAttribute))).Namespace;
             StringBuilder request = new StringBuilder();
             using (XmlWriter writer = XmlWriter.Create(request, new XmlWriterSettings { OmitXmlDeclaration = true }))
             {
