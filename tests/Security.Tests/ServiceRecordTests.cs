@@ -1,8 +1,8 @@
 using System;
-using System.Configuration;
 using System.Data.Common;
 using FENVOZO.Lib.SingleSignOnServer;
 using FENVOZO.Lib.SingleSignOnServer.ServiceResponses;
+using SubSonic;
 using Xunit;
 
 namespace Security.Tests
@@ -59,11 +59,8 @@ namespace Security.Tests
                 "username", site.NewAccount(), "password", Site.Password).Data;
             Assert.True(Session.ValidateSession(key));
 
-            ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings["Default"];
-            using (DbConnection connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection())
+            using (DbConnection connection = DataService.GetInstance("Default").OpenConnection())
             {
-                connection.ConnectionString = settings.ConnectionString;
-                connection.Open();
                 DbCommand command = connection.CreateCommand();
                 command.CommandText = "UPDATE sso_Session SET ExpirationDate = @expiry WHERE \"Key\" = @key";
                 DbParameter expiry = command.CreateParameter();
