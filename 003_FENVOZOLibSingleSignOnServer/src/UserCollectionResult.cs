@@ -6,8 +6,8 @@ using System.Web.Security;
 namespace FENVOZO.Lib.SingleSignOnServer
 {
 	/// <summary>
-	/// A serializable page of users. TotalRecords is set from the array length here, not from any
-	/// total held by a provider.
+	/// A serializable page of users. TotalRecords keeps a provider's total of all matches; where
+	/// none was set it is the array length.
 	/// </summary>
 	[Serializable]
     public class UserCollectionResult 
@@ -54,8 +54,7 @@ namespace FENVOZO.Lib.SingleSignOnServer
 		/// <param name="users">a MembershipUserCollection object</param>
 		public void SetUserCollection(MembershipUserCollection users)
 		{
-			TotalRecords = 0;
-			MatchingUsers = null;
+			MatchingUsers = new MembershipUserProxy[0];
 			if ((users != null)&&(users.Count > 0))
 			{
 				MatchingUsers = new MembershipUserProxy[users.Count];
@@ -65,7 +64,7 @@ namespace FENVOZO.Lib.SingleSignOnServer
 					MatchingUsers[i] = new MembershipUserProxy(u);
 					i++;
 				}
-				TotalRecords = MatchingUsers.Length;
+				TotalRecords = Math.Max(TotalRecords, MatchingUsers.Length);
 			}
 		}
 

@@ -61,18 +61,28 @@ namespace Security.Tests
         {
             string name = site.NewAccount();
             string key = Key(name);
-            foreach (UserCollectionServiceResponse found in new[] {
-                CallWithKey<UserCollectionServiceResponse>(key, "FindUsersByName1", "usernameToMatch", name, "pageIndex", 0, "pageSize", 10),
-                CallWithKey<UserCollectionServiceResponse>(key, "FindUsersByName2", "usernameToMatch", name),
-                CallWithKey<UserCollectionServiceResponse>(key, "FindUsersByEmail1", "emailToMatch", name + "@example.org", "pageIndex", 0, "pageSize", 10),
-                CallWithKey<UserCollectionServiceResponse>(key, "FindUsersByEmail2", "emailToMatch", name + "@example.org") })
+            Assert.Contains("Your account has been successfully created.", site.SignUp(name + "b"));
+            foreach (string[] by in new[] { new[] { "Name", "usernameToMatch" }, new[] { "Email", "emailToMatch" } })
             {
-                Assert.Equal(1, found.Data.TotalRecords);
-                Assert.Equal(name, found.Data.MatchingUsers[0].UserName);
+                // Both accounts match: a page of one still counts both.
+                UserCollectionResult page = CallWithKey<UserCollectionServiceResponse>(key, "FindUsersBy" + by[0] + "1", by[1], name + "%", "pageIndex", 0, "pageSize", 1).Data;
+                Assert.Equal(2, page.TotalRecords);
+                Assert.StartsWith(name, Assert.Single(page.MatchingUsers).UserName);
+                UserCollectionResult all = CallWithKey<UserCollectionServiceResponse>(key, "FindUsersBy" + by[0] + "2", by[1], name + "%").Data;
+                Assert.Equal(2, all.TotalRecords);
+                Assert.Equal(2, all.MatchingUsers.Length);
+
+                UserCollectionServiceResponse none = CallWithKey<UserCollectionServiceResponse>(key, "FindUsersBy" + by[0] + "2", by[1], Site.NewName());
+                Assert.Equal(ServiceResponseBase.eResult.Success, none.Result);
+                Assert.Equal(0, none.Data.TotalRecords);
+                Assert.Empty(none.Data.MatchingUsers);
             }
-            UserCollectionResult page = CallWithKey<UserCollectionServiceResponse>(key, "GetAllUsers1", "pageIndex", 0, "pageSize", 1).Data;
-            Assert.Single(page.MatchingUsers);
-            Assert.Contains(CallWithKey<UserCollectionServiceResponse>(key, "GetAllUsers2").Data.MatchingUsers, user => user.UserName == name);
+            UserCollectionResult first = CallWithKey<UserCollectionServiceResponse>(key, "GetAllUsers1", "pageIndex", 0, "pageSize", 1).Data;
+            Assert.Single(first.MatchingUsers);
+            UserCollectionResult everyone = CallWithKey<UserCollectionServiceResponse>(key, "GetAllUsers2").Data;
+            Assert.Contains(everyone.MatchingUsers, user => user.UserName == name);
+            Assert.Equal(everyone.MatchingUsers.Length, everyone.TotalRecords);
+            Assert.Equal(everyone.TotalRecords, first.TotalRecords);
         }
 
         [Fact]
