@@ -15,6 +15,10 @@ public class MembershipService : WebService {
         return FENVOZO.Lib.SingleSignOnServer.Session.ValidateSession(sKey);
     }
 
+    private bool ValidateSession(string sKey, string username) {
+        return FENVOZO.Lib.SingleSignOnServer.Session.ValidateSession(sKey, username);
+    }
+
     private void LogException(Exception ex) {
         if (Utility.AllowExceptionLogging) {
             Utility.LogException(System.Reflection.Assembly.GetExecutingAssembly(), ex);
@@ -85,7 +89,7 @@ public class MembershipService : WebService {
     public ServiceResponse SetApplicationName(string sSessionKey, string name) {
         ServiceResponse response = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 Membership.Provider.ApplicationName = name;
                 response.Result = ServiceResponseBase.eResult.Success;
             } else {
@@ -159,7 +163,7 @@ public class MembershipService : WebService {
     public ServiceResponse DeleteUser(string sSessionKey, string username, bool deleteAllRelatedData) {
         ServiceResponse response = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, username)) {
                 response.Data = Membership.Provider.DeleteUser(username, deleteAllRelatedData);
                 response.Result = ServiceResponseBase.eResult.Success;
             } else {
@@ -213,7 +217,7 @@ public class MembershipService : WebService {
     public UserCollectionServiceResponse FindUsersByEmail1(string sSessionKey, string emailToMatch, int pageIndex, int pageSize) {
         UserCollectionServiceResponse response = new UserCollectionServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 response.Data = new UserCollectionResult();
                 response.Data.SetUserCollection(Membership.Provider.FindUsersByEmail(emailToMatch, pageIndex, pageSize, out response.Data.TotalRecords));
                 response.Result = ServiceResponseBase.eResult.Success;
@@ -232,7 +236,7 @@ public class MembershipService : WebService {
     public UserCollectionServiceResponse FindUsersByEmail2(string sSessionKey, string emailToMatch) {
         UserCollectionServiceResponse response = new UserCollectionServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 response.Data = new UserCollectionResult();
                 response.Data.SetUserCollection(Membership.FindUsersByEmail(emailToMatch));
                 response.Data.TotalRecords = response.Data.MatchingUsers.Length;
@@ -252,7 +256,7 @@ public class MembershipService : WebService {
     public UserCollectionServiceResponse FindUsersByName1(string sSessionKey, string usernameToMatch, int pageIndex, int pageSize) {
         UserCollectionServiceResponse response = new UserCollectionServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 response.Data = new UserCollectionResult();
                 response.Data.SetUserCollection(Membership.Provider.FindUsersByName(usernameToMatch, pageIndex, pageSize, out response.Data.TotalRecords));
                 response.Result = ServiceResponseBase.eResult.Success;
@@ -271,7 +275,7 @@ public class MembershipService : WebService {
     public UserCollectionServiceResponse FindUsersByName2(string sSessionKey, string usernameToMatch) {
         UserCollectionServiceResponse response = new UserCollectionServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 response.Data = new UserCollectionResult();
                 response.Data.SetUserCollection(Membership.FindUsersByName(usernameToMatch));
                 response.Data.TotalRecords = response.Data.MatchingUsers.Length;
@@ -291,7 +295,7 @@ public class MembershipService : WebService {
     public UserCollectionServiceResponse GetAllUsers1(string sSessionKey, int pageIndex, int pageSize) {
         UserCollectionServiceResponse response = new UserCollectionServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 response.Data = new UserCollectionResult();
                 response.Data.SetUserCollection(Membership.Provider.GetAllUsers(pageIndex, pageSize, out response.Data.TotalRecords));
                 response.Result = ServiceResponseBase.eResult.Success;
@@ -310,7 +314,7 @@ public class MembershipService : WebService {
     public UserCollectionServiceResponse GetAllUsers2(string sSessionKey) {
         UserCollectionServiceResponse response = new UserCollectionServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 response.Data = new UserCollectionResult();
                 response.Data.SetUserCollection(Membership.GetAllUsers());
                 response.Data.TotalRecords = response.Data.MatchingUsers.Length;
@@ -618,7 +622,7 @@ public class MembershipService : WebService {
     public ServiceResponse UnlockUser(string sSessionKey, string userName) {
         ServiceResponse response = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 response.Data = Membership.Provider.UnlockUser(userName);
                 response.Result = ServiceResponseBase.eResult.Success;
             } else {
@@ -636,7 +640,7 @@ public class MembershipService : WebService {
     public ServiceResponse UpdateUser(string sSessionKey, MembershipUserProxy user) {
         ServiceResponse response = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, user.UserName)) {
                 Membership.Provider.UpdateUser(user.GetMembershipUser());
                 response.Result = ServiceResponseBase.eResult.Success;
             } else {

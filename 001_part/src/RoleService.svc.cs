@@ -25,6 +25,14 @@ public class RoleService : WebService {
         return FENVOZO.Lib.SingleSignOnServer.Session.ValidateSession(sKey);
     }
 
+    /// <summary>
+    /// Validates a session key for an act on the account of username; with a null username, for
+    /// an act that only an administrator may take.
+    /// </summary>
+    private bool ValidateSession(string sKey, string username) {
+        return FENVOZO.Lib.SingleSignOnServer.Session.ValidateSession(sKey, username);
+    }
+
     private void LogException(Exception ex) {
     }
 
@@ -65,7 +73,7 @@ public class RoleService : WebService {
     public ServiceResponse AddUsersToRoles(string sSessionKey, string[] usernames, string[] roleNames) {
         ServiceResponse svr = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 Roles.Provider.AddUsersToRoles(usernames, roleNames);
                 svr.Result = ServiceResponse.eResult.Success;
             } else { svr.Result = ServiceResponse.eResult.InvalidSession; }
@@ -95,7 +103,7 @@ public class RoleService : WebService {
     public ServiceResponse SetApplicationName(string sSessionKey, string name) {
         ServiceResponse svr = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 Roles.Provider.ApplicationName = name;
                 svr.Result = ServiceResponse.eResult.Success;
             } else { svr.Result = ServiceResponse.eResult.InvalidSession; }
@@ -110,7 +118,7 @@ public class RoleService : WebService {
     public ServiceResponse CreateRole(string sSessionKey, string roleName) {
         ServiceResponse svr = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 Roles.Provider.CreateRole(roleName);
                 svr.Result = ServiceResponse.eResult.Success;
             } else { svr.Result = ServiceResponse.eResult.InvalidSession; }
@@ -125,7 +133,7 @@ public class RoleService : WebService {
     public ServiceResponse DeleteRole(string sSessionKey, string roleName, bool throwOnPopulatedRole) {
         ServiceResponse svr = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 svr.Data = Roles.Provider.DeleteRole(roleName, throwOnPopulatedRole);
                 svr.Result = ServiceResponse.eResult.Success;
             } else { svr.Result = ServiceResponse.eResult.InvalidSession; }
@@ -215,7 +223,7 @@ public class RoleService : WebService {
     public ServiceResponse RemoveUsersFromRoles(string sSessionKey, string[] usernames, string[] roleNames) {
         ServiceResponse svr = new ServiceResponse();
         try {
-            if (ValidateSession(sSessionKey)) {
+            if (ValidateSession(sSessionKey, null)) {
                 Roles.Provider.RemoveUsersFromRoles(usernames, roleNames);
                 svr.Result = ServiceResponse.eResult.Success;
             } else { svr.Result = ServiceResponse.eResult.InvalidSession; }

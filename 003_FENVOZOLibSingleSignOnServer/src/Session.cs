@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Web.Security;
 using SubSonic;
 namespace FENVOZO.Lib.SingleSignOnServer{
 	/// <summary>
@@ -111,6 +112,19 @@ namespace FENVOZO.Lib.SingleSignOnServer{
 		{
 			Session session = new Session(sKey);
 			return session.GetColumnValue<DateTime?>("ExpirationDate") >= DateTime.UtcNow;
+		}
+		
+		/// <summary>
+		/// A valid key may act on its own user's account, named by username; an administrator's
+		/// (Utility.IsAdministrator) may act on any. With a null username, only an
+		/// administrator's key is accepted.
+		/// </summary>
+		public static bool ValidateSession(string sKey, string username)
+		{
+			if (!ValidateSession(sKey))
+				return false;
+			MembershipUser user = Membership.GetUser(new Session(sKey).UserID);
+			return user != null && ((username != null && user.UserName == username) || Utility.IsAdministrator(user.UserName));
 		}
 	}
 }

@@ -2,10 +2,25 @@ using System;
 using System.Configuration;
 using System.Reflection;
 using System.Web;
+using System.Web.Security;
 
 namespace FENVOZO.Lib.SingleSignOnServer
 {
     public class Utility{
+        /// <summary>
+        /// The role whose members may act on every account and role and on the application name,
+        /// and may be given service keys.
+        /// </summary>
+        public const string AdministratorRole = "Administrator";
+        /// <summary>
+        /// Whether the user is in AdministratorRole of the site's own application. It asks the role
+        /// provider "AdministratorRoleProvider", whose application name no service changes, so an
+        /// administrator who sets another application name may still set it back.
+        /// </summary>
+        public static bool IsAdministrator(string username)
+        {
+            return Roles.Providers["AdministratorRoleProvider"].IsUserInRole(username, AdministratorRole);
+        }
         /// <summary>
         /// Set by the appSettings entry AllowExceptionLogging.
         /// </summary>
@@ -62,6 +77,7 @@ namespace FENVOZO.Lib.SingleSignOnServer
                 char c = (char)k;
                 chars[i] = c;
             }
+            crypto.Dispose();
             return new string(chars);
         }
         /// <summary>
@@ -74,6 +90,7 @@ namespace FENVOZO.Lib.SingleSignOnServer
             byte[] data = new byte[length * 2];
             System.Security.Cryptography.RNGCryptoServiceProvider crypto = new System.Security.Cryptography.RNGCryptoServiceProvider();
             crypto.GetBytes(data);
+            crypto.Dispose();
             // nothing different here really, because if it's unicode then it doesn't really require keyspace sampling.
             // we're not going to not allow certain characters because really, who cares? 
             return System.Text.Encoding.Unicode.GetString(data);

@@ -19,7 +19,7 @@ namespace Security.Tests
         [Fact]
         public void UsersAreCreatedFoundUpdatedAndDeleted()
         {
-            string key = Key(site.NewAccount());
+            string key = Key(site.NewAdministrator());
             string name = Site.NewName();
             CreateUserServiceResponse created = CallWithKey<CreateUserServiceResponse>(key, "CreateUser", "username", name, "password", Site.Password,
                 "email", name + "@example.org", "passwordQuestion", "Pet?", "passwordAnswer", Site.Answer, "isApproved", true);
@@ -42,7 +42,7 @@ namespace Security.Tests
         [Fact]
         public void PasswordsAreChangedRetrievedAndReset()
         {
-            string name = site.NewAccount();
+            string name = site.NewAdministrator();
             string key = Key(name);
             Assert.Equal(true, CallWithKey<ServiceResponse>(key, "ChangePassword", "username", name, "oldPassword", Site.Password, "newPassword", "Changed#123").Data);
             Assert.Equal(true, CallWithKey<ServiceResponse>(key, "ValidateUser", "username", name, "password", "Changed#123").Data);
@@ -59,7 +59,7 @@ namespace Security.Tests
         [Fact]
         public void UsersAreLookedUpByNameAndEmail()
         {
-            string name = site.NewAccount();
+            string name = site.NewAdministrator();
             string key = Key(name);
             Assert.Contains("Your account has been successfully created.", site.SignUp(name + "b"));
             foreach (string[] by in new[] { new[] { "Name", "usernameToMatch" }, new[] { "Email", "emailToMatch" } })
@@ -88,7 +88,7 @@ namespace Security.Tests
         [Fact]
         public void SettingsAreTheSites()
         {
-            string key = Key(site.NewAccount());
+            string key = Key(site.NewAdministrator());
             Assert.Equal("/", CallWithKey<ServiceResponse>(key, "GetApplicationName").Data);
             Assert.Equal(true, CallWithKey<ServiceResponse>(key, "GetEnablePasswordRetrieval").Data);
             Assert.Equal(true, CallWithKey<ServiceResponse>(key, "GetEnablePasswordReset").Data);
@@ -151,6 +151,31 @@ namespace Security.Tests
             Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<ServiceResponse>(key, "ExpireSession").Result);
         }
 
+        /// <summary>
+        /// A plain account's session acts on its own account; another's, the list of users and the
+        /// application name are an administrator's.
+        /// </summary>
+        [Fact]
+        public void PlainUserActsOnItsOwnAccountOnly()
+        {
+            string name = site.NewAccount();
+            string other = site.NewAccount();
+            string key = Key(name);
+            MembershipUserProxy own = CallWithKey<MembershipUserServiceResponse>(key, "GetUser1", "username", name).Data;
+            own.Comment = "own";
+            Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "UpdateUser", "user", own).Result);
+
+            MembershipUserProxy user = CallWithKey<MembershipUserServiceResponse>(key, "GetUser1", "username", other).Data;
+            user.Email = name + "@example.net";
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<ServiceResponse>(key, "UpdateUser", "user", user).Result);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<ServiceResponse>(key, "DeleteUser", "username", other, "deleteAllRelatedData", true).Result);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<ServiceResponse>(key, "UnlockUser", "userName", other).Result);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<UserCollectionServiceResponse>(key, "GetAllUsers2").Result);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<ServiceResponse>(key, "SetApplicationName", "name", "/other").Result);
+            Assert.Equal(other + "@example.org", CallWithKey<MembershipUserServiceResponse>(key, "GetUser1", "username", other).Data.Email);
+            Assert.Equal("own", CallWithKey<MembershipUserServiceResponse>(key, "GetUser1", "username", name).Data.Comment);
+        }
+
         [Fact]
         public void WrongPasswordFailsAuthentication()
         {
@@ -193,7 +218,7 @@ namespace Security.Tests
         [Fact]
         public void ServiceKeyIsAcceptedUntilItIsExpired()
         {
-            string key = Key(site.NewAccount());
+            string key = Key(site.NewAdministrator());
             Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "GetApplicationName").Result);
             Assert.Null(Call<ServiceResponse>("ExpireSession", "sServiceKey", key));
             Assert.Equal(ServiceResponseBase.eResult.InvalidRegistration, CallWithKey<ServiceResponse>(key, "GetApplicationName").Result);
@@ -206,7 +231,7 @@ namespace Security.Tests
         [Fact]
         public void ServiceKeysReachTheClientIntact()
         {
-            string name = site.NewAccount();
+            string name = site.NewAdministrator();
             for (int i = 0; i < 10; i++)
             {
                 string key = Key(name);
@@ -215,12 +240,19 @@ namespace Security.Tests
             }
         }
 
+        /// <summary>
+        /// A service key acts on every account and role, so only an administrator gets one.
+        /// </summary>
         [Fact]
-        public void WrongPasswordIsAnInvalidRegistration()
+        public void WrongPasswordOrPlainAccountIsAnInvalidRegistration()
         {
-            ServiceResponse session = Call<ServiceResponse>("GenerateSession", "username", site.NewAccount(), "password", "wrong#123");
-            Assert.Equal(ServiceResponseBase.eResult.InvalidRegistration, session.Result);
-            Assert.Null(session.Data);
+            string name = site.NewAccount();
+            foreach (string password in new[] { "wrong#123", Site.Password })
+            {
+                ServiceResponse session = Call<ServiceResponse>("GenerateSession", "username", name, "password", password);
+                Assert.Equal(ServiceResponseBase.eResult.InvalidRegistration, session.Result);
+                Assert.Null(session.Data);
+            }
         }
     }
 }

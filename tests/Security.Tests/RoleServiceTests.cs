@@ -1,4 +1,5 @@
 using System;
+using FENVOZO.Lib.SingleSignOnServer;
 using FENVOZO.Lib.SingleSignOnServer.ServiceResponses;
 using Xunit;
 
@@ -19,7 +20,7 @@ namespace Security.Tests
         [Fact]
         public void KeyListsTheRolesAndUnknownKeyIsRefused()
         {
-            ArrayServiceResponse roles = CallWithKey<ArrayServiceResponse>(Key(site.NewAccount()), "GetAllRoles");
+            ArrayServiceResponse roles = CallWithKey<ArrayServiceResponse>(Key(site.NewAdministrator()), "GetAllRoles");
             Assert.Equal(ServiceResponseBase.eResult.Success, roles.Result);
             Assert.Contains("Public", roles.Data);
             Assert.Equal(Refused, CallWithKey<ArrayServiceResponse>("unknown", "GetAllRoles").Result);
@@ -28,7 +29,7 @@ namespace Security.Tests
         [Fact]
         public void RolesAreCreatedFilledEmptiedAndDeleted()
         {
-            string name = site.NewAccount();
+            string name = site.NewAdministrator();
             string key = Key(name);
             string role = Site.NewName();
             Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "CreateRole", "roleName", role).Result);
@@ -52,12 +53,14 @@ namespace Security.Tests
         [Fact]
         public void ApplicationNameIsReadAndSet()
         {
-            string key = Key(site.NewAccount());
+            string key = Key(site.NewAdministrator());
             Assert.Equal("/", CallWithKey<ServiceResponse>(key, "GetApplicationName").Data);
             try
             {
                 Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "SetApplicationName", "name", "/other").Result);
                 Assert.Equal("/other", CallWithKey<ServiceResponse>(key, "GetApplicationName").Data);
+                // The administrator is still one in another application, so may set the name back.
+                Assert.Equal(ServiceResponseBase.eResult.Success, CallWithKey<ServiceResponse>(key, "SetApplicationName", "name", "/").Result);
             }
             finally
             {
@@ -94,6 +97,19 @@ namespace Security.Tests
             ServiceResponse session = Call<ServiceResponse>("AuthenticateSession", "username", name, "password", Site.Password);
             Assert.Equal(ServiceResponseBase.eResult.Success, session.Result);
             return (string)session.Data;
+        }
+
+        /// <summary>
+        /// Roles are an administrator's to give.
+        /// </summary>
+        [Fact]
+        public void PlainUserCannotGiveItselfTheAdministratorsRole()
+        {
+            string name = site.NewAccount();
+            string key = Key(name);
+            Assert.Equal(ServiceResponseBase.eResult.InvalidSession, CallWithKey<ServiceResponse>(key, "AddUsersToRoles",
+                "usernames", new[] { name }, "roleNames", new[] { Utility.AdministratorRole }).Result);
+            Assert.Equal(false, CallWithKey<ServiceResponse>(key, "IsUserInRole", "username", name, "roleName", Utility.AdministratorRole).Data);
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
-using System.Data.Common;
 using FENVOZO.Lib.SingleSignOnServer;
 using FENVOZO.Lib.SingleSignOnServer.ServiceResponses;
-using SubSonic;
 using Xunit;
 
 namespace Security.Tests
@@ -59,20 +57,7 @@ namespace Security.Tests
                 "username", site.NewAccount(), "password", Site.Password).Data;
             Assert.True(Session.ValidateSession(key));
 
-            using (DbConnection connection = DataService.GetInstance("Default").OpenConnection())
-            {
-                DbCommand command = connection.CreateCommand();
-                command.CommandText = "UPDATE sso_Session SET ExpirationDate = @expiry WHERE \"Key\" = @key";
-                DbParameter expiry = command.CreateParameter();
-                expiry.ParameterName = "@expiry";
-                expiry.Value = DateTime.UtcNow.AddMinutes(-1);
-                command.Parameters.Add(expiry);
-                DbParameter parameter = command.CreateParameter();
-                parameter.ParameterName = "@key";
-                parameter.Value = key;
-                command.Parameters.Add(parameter);
-                Assert.Equal(1, command.ExecuteNonQuery());
-            }
+            Assert.Equal(1, Site.Execute("UPDATE sso_Session SET ExpirationDate = @p0 WHERE \"Key\" = @p1", DateTime.UtcNow.AddMinutes(-1), key));
             Assert.False(Session.ValidateSession(key));
             Assert.Equal(ServiceResponseBase.eResult.InvalidSession, site.Call<ServiceResponse>("MembershipService.asmx", typeof(MembershipService),
                 "GetApplicationName", "sSessionKey", key).Result);

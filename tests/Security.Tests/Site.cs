@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -11,6 +12,8 @@ using System.Threading;
 using System.Xml;
 using System.Web.Services;
 using System.Xml.Serialization;
+using FENVOZO.Lib.SingleSignOnServer;
+using SubSonic;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -128,6 +131,37 @@ namespace Security.Tests
             string name = NewName();
             Assert.Contains("Your account has been successfully created.", SignUp(name));
             return name;
+        }
+
+        /// <summary>
+        /// Makes an account on the sign-up page and puts it into the administrators' role on the
+        /// database, as an operator does.
+        /// </summary>
+        public string NewAdministrator()
+        {
+            string name = NewAccount();
+            Execute("INSERT INTO UsersInRoles (Username, Rolename, ApplicationName) VALUES (@p0, @p1, '/')", name, Utility.AdministratorRole);
+            return name;
+        }
+
+        /// <summary>
+        /// Runs a statement on the site's database, with the values as its parameters @p0, @p1 and so on.
+        /// </summary>
+        public static int Execute(string sql, params object[] values)
+        {
+            using (DbConnection connection = DataService.GetInstance("Default").OpenConnection())
+            {
+                DbCommand command = connection.CreateCommand();
+                command.CommandText = sql;
+                for (int i = 0; i < values.Length; i++)
+                {
+                    DbParameter parameter = command.CreateParameter();
+                    parameter.ParameterName = "@p" + i;
+                    parameter.Value = values[i];
+                    command.Parameters.Add(parameter);
+                }
+                return command.ExecuteNonQuery();
+            }
         }
 
         /// <summary>

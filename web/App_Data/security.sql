@@ -53,3 +53,7 @@ CREATE TABLE UsersInRoles (
 
 -- The sign-up page puts every new account into this role.
 INSERT INTO Roles (Rolename, ApplicationName) VALUES ('Public', '/');
+
+-- Its members may act on every account and role and get service keys (Utility.AdministratorRole);
+-- the README tells how the first one is made.
+INSERT INTO Roles (Rolename, ApplicationName) VALUES ('Administrator', '/');

@@ -1174,7 +1174,7 @@ namespace FENVOZO.Lib.SingleSignOnServer.WebServices
         }
 
         /// <summary>
-        /// Generates the session.
+        /// Generates the session: a service key, for an administrator only (Utility.IsAdministrator).
         /// </summary>
         /// <param name="username">The username.</param>
         /// <param name="password">The password.</param>
@@ -1187,7 +1187,7 @@ namespace FENVOZO.Lib.SingleSignOnServer.WebServices
             ServiceResponse response = new ServiceResponse();
             try
             {
-                if (Membership.Provider.ValidateUser(username, password))
+                if (Membership.Provider.ValidateUser(username, password) && Utility.IsAdministrator(username))
                 {
                     Service service = new Service();
                     service.Id = Utility.GetRandomString(50);
