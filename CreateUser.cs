@@ -19,12 +19,8 @@ public class CreateUser : System.Web.UI.Page, System.Web.SessionState.IRequiresS
         this.CreateUserWizard1.CreatedUser += new System.EventHandler(this.CreateUserWizard1_CreatedUser);
     }
     private void CreateUserWizard1_CreatedUser(object sender, System.EventArgs e) {
-        string[] userNames;
-        string[] roleNames;
-        userNames = new string[] { this.CreateUserWizard1.UserName};
-        roleNames = new string[] { "Public"};
         // Runs on the provider directly, so the "Public" role must already exist there; if it does
         // not, or the call fails, the account stays created without the role.
-        System.Web.Security.Roles.Provider.AddUsersToRoles(userNames, roleNames);
+        System.Web.Security.Roles.Provider.AddUsersToRoles(new string[] { this.CreateUserWizard1.UserName }, new string[] { "Public" });
     }
 }

@@ -164,7 +164,7 @@ public class RoleService : WebService {
         ArrayServiceResponse svr = new ArrayServiceResponse();
         try {
             if (ValidateSession(sSessionKey)) {
-                svr.Data = (object[])Roles.Provider.GetAllRoles();
+                svr.Data = Roles.Provider.GetAllRoles();
                 svr.Result = ServiceResponse.eResult.Success;
             } else { svr.Result = ServiceResponse.eResult.InvalidSession; }
         } catch (Exception ex) {

@@ -74,8 +74,7 @@ namespace FENVOZO.Lib.SingleSignOnServer
                     }
                 }
                 // store it in our character stream
-                char c = (char)k;
-                chars[i] = c;
+                chars[i] = (char)k;
             }
             crypto.Dispose();
             return new string(chars);
